@@ -1,6 +1,8 @@
 using MelonLoader;
 using UnityEngine;
 
+[assembly: MelonInfo(typeof(GBRTX.Mod), GBRTX.MyModInfo.Name, GBRTX.MyModInfo.Version, GBRTX.MyModInfo.Author)]
+
 namespace GBRTX;
 
 /// <summary>

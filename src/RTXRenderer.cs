@@ -348,6 +348,51 @@ public partial class RTXRenderer
 
     #region Per camera
 
+    private void UpdateCamera(RTXSettings s)
+    {
+        Camera? main = Camera.main;
+        if (main == null)
+        {
+            return;
+        }
+
+        // IL2CPP hands out a new wrapper on each lookup, so the camera is told apart by its native
+        // pointer. The game's values are saved once per camera, before anything is written; a new
+        // camera gets the old one's values back first.
+        if (cam == null || camPtr != main.Pointer)
+        {
+            RestoreCamera();
+            cam = main;
+            camPtr = main.Pointer;
+            camData = main.GetComponent<UniversalAdditionalCameraData>();
+            if (camData != null)
+            {
+                oldPost = camData.renderPostProcessing;
+                oldAa = camData.antialiasing;
+                oldAaQuality = camData.antialiasingQuality;
+                oldNeedsDepth = camData.requiresDepthTexture;
+            }
+        }
+        if (camData == null)
+        {
+            return;
+        }
+
+        // Post processing is off when no effect of ours is on, which turns off the game's own
+        // effects too.
+        camData.renderPostProcessing = AnyPost(s);
+        if (s.Antialiasing)
+        {
+            camData.antialiasing = AntialiasingMode.SubpixelMorphologicalAntiAliasing;
+            camData.antialiasingQuality = AntialiasingQuality.High;
+        }
+        else
+        {
+            camData.antialiasing = AntialiasingMode.None;
+        }
+        camData.requiresDepthTexture = s.DepthOfField || oldNeedsDepth;
+    }
+
     private void RestoreCamera()
     {
         // Only settings changed on a captured camera are put back. The camera fields are always
