@@ -53,9 +53,11 @@ public abstract class Play : IDisposable
         ClickAt(r.x + r.width / 2, r.y + r.height / 2);
     }
 
+    /// <summary>A click, then a frame that shows what it did.</summary>
     protected static void ClickAt(float x, float y)
     {
         Host.Click(x, y);
+        Host.Frame();
         Host.Frame();
     }
 
@@ -79,8 +81,10 @@ public abstract class Play : IDisposable
 
     protected static bool Highlighted(DrawnControl? c) => c?.Background is { g: > 0.7f };
 
-    protected JsonElement File(string name = "GBRTX.json") =>
+    protected JsonElement Json(string name = "GBRTX.json") =>
         JsonDocument.Parse(System.IO.File.ReadAllText(Path.Combine(UserData, name))).RootElement;
 
-    protected void Write(string name, string json) => System.IO.File.WriteAllText(Path.Combine(UserData, name), json);
+    protected bool Saved(string name = "GBRTX.json") => System.IO.File.Exists(Path.Combine(UserData, name));
+
+    protected void Write(string json, string name = "GBRTX.json") => System.IO.File.WriteAllText(Path.Combine(UserData, name), json);
 }
