@@ -6,13 +6,13 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering.Universal
 {
-    public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing }
-    public enum AntialiasingQuality { Low, Medium, High }
-    public enum UpscalingFilterSelection { Auto, Linear, Point, FSR }
-    public enum TonemappingMode { None, Neutral, ACES }
-    public enum DepthOfFieldMode { Off, Gaussian, Bokeh }
-    public enum MotionBlurMode { CameraOnly, CameraAndObjects }
-    public enum MotionBlurQuality { Low, Medium, High }
+    public enum AntialiasingMode { None, SubpixelMorphologicalAntiAliasing }
+    public enum AntialiasingQuality { Low, High }
+    public enum UpscalingFilterSelection { Auto, Point, FSR }
+    public enum TonemappingMode { None, ACES }
+    public enum DepthOfFieldMode { Off, Bokeh }
+    public enum MotionBlurMode { CameraOnly }
+    public enum MotionBlurQuality { Low, High }
 
     public class UniversalRenderPipelineAsset : RenderPipelineAsset
     {
@@ -52,7 +52,7 @@ namespace UnityEngine.Rendering.Universal
     public class ScreenSpaceAmbientOcclusionSettings
     {
         public enum DepthSource { Depth, DepthNormals }
-        public enum NormalQuality { Low, Medium, High }
+        public enum NormalQuality { Low, High }
 
         public float Intensity { get; set; } = 3f;
         public float Radius { get; set; } = 0.035f;

@@ -18,9 +18,9 @@ namespace UnityEngine
     public enum HideFlags { None = 0, DontUnloadUnusedAsset = 32 }
 
     public enum CursorLockMode { None, Locked }
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
+    public enum FogMode { Linear = 1, ExponentialSquared = 3 }
     public enum AnisotropicFiltering { Disable, Enable }
-    public enum LightType { Spot, Directional, Point }
+    public enum LightType { Directional = 1, Point = 2 }
     public enum LightShadows { None, Hard, Soft }
     public enum FontStyle { Normal, Bold }
     public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter, MiddleRight }
@@ -324,10 +324,10 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public float x { get; set; }
-        public float y { get; set; }
-        public float width { get; set; }
-        public float height { get; set; }
+        public float x { get; }
+        public float y { get; }
+        public float width { get; }
+        public float height { get; }
         public float xMax => x + width;
         public float yMax => y + height;
 

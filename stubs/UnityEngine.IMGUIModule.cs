@@ -75,7 +75,7 @@ namespace UnityEngine
     public class GUISkin
     {
         public GUIStyle box { get; } = new();
-        public GUIStyle label { get; } = new() { richText = true };
+        public GUIStyle label { get; } = new();
         public GUIStyle button { get; } = new();
         public GUIStyle toggle { get; } = new();
         public GUIStyle textField { get; } = new();
@@ -96,13 +96,12 @@ namespace UnityEngine
         /// <summary>The screen: every control drawn in the last frame, in drawing order.</summary>
         public static List<DrawnControl> Drawn { get; } = new();
 
-        public static GUISkin skin { get; private set; } = new();
+        public static GUISkin skin { get; } = new();
         public static bool enabled { get; set; }
         public static int depth { get; set; }
 
         internal static void Reset()
         {
-            skin = new GUISkin();
             focusedField = -1;
             BeginFrame();
         }

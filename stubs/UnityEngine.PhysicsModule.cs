@@ -2,7 +2,7 @@
 // so a ray hits nothing.
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore }
+    public enum QueryTriggerInteraction { Ignore = 1 }
 
     public struct RaycastHit
     {
