@@ -145,6 +145,15 @@ public partial class RTXRenderer
         {
             Object.Destroy(volumeGo);
         }
+        // The profile is kept from unloads and holds the components, so all of them go with the volume.
+        if (profile != null)
+        {
+            foreach (var component in profile.components)
+            {
+                Object.Destroy(component);
+            }
+            Object.Destroy(profile);
+        }
         volumeGo = null;
         volume = null;
         profile = null;
