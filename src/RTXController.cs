@@ -577,7 +577,7 @@ public class RTXController : MonoBehaviour
     {
         Header(ref y, w, "Save Slots");
 
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < RTXSlots.SlotCount; i++)
         {
             RTXSlots.Slot slot = slots[i];
             float x = 0f;
