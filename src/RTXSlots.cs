@@ -38,7 +38,7 @@ public class RTXSlots
         // Cloned so later edits to the live settings don't change what the slot holds.
         slot.Settings = current.Clone();
         // Stored with Enabled off so loading a slot never switches the mod on.
-        slot.Settings.Enabled = false; // loading a slot shouldn't turn the mod on
+        slot.Settings.Enabled = false;
         slot.SavedAt = DateTime.Now;
         // Keeps a custom name, and only fills in "Slot n" (1-based) when the name is blank.
         if (string.IsNullOrWhiteSpace(slot.Name)) slot.Name = DefaultName(i);
